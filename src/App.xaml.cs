@@ -1,0 +1,6 @@
+using System.Windows;
+
+namespace SwitchAutoupdater {
+    public partial class App : Application {
+    }
+}
