@@ -279,8 +279,9 @@ namespace SwitchAutoupdater
         {
             if (autoupdaterfound)
             {
-                // Relies on the label set by the last IsRunning call, not on a fresh process
-                // check, so the process may have started or exited since then.
+                // Checks the process afresh, as it may have started or exited since the last
+                // status read.
+                IsRunning();
                 if (currentActivity.Content.ToString() == "Ja")
                 {
                     Process[] pname = Process.GetProcesses();
