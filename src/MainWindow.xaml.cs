@@ -130,8 +130,7 @@ namespace SwitchAutoupdater
         public void IsRunning()
 
         {
-            Process[] pname = Process.GetProcesses();
-            foreach (Process p in pname)
+            foreach (Process p in Process.GetProcesses())
             {
                 if (p.ProcessName == "BT.Setup.Updater.TrayApp")
                 {
@@ -284,8 +283,7 @@ namespace SwitchAutoupdater
                 IsRunning();
                 if (currentActivity.Content.ToString() == "Ja")
                 {
-                    Process[] pname = Process.GetProcesses();
-                    foreach (Process p in pname)
+                    foreach (Process p in Process.GetProcesses())
                     {
                         if (p.ProcessName == "BT.Setup.Updater.TrayApp")
                         {
